@@ -79,7 +79,7 @@ namespace ProductIfaceDlg
 
         public bool HasPeriod =>
             DaysRemaining != "" &&
-            (SelectedSource == LicenseSource.EXPIRED ||
+            (SelectedSource == LicenseSource.SOLO_EXPIRED ||
             SelectedSource == LicenseSource.SOLO_DEMO ||
             SelectedSource == LicenseSource.SOLO_SUBSCRIPTION ||
             SelectedSource == LicenseSource.SOLO_FLOATINGSUBSCRIPTION ||
@@ -156,7 +156,7 @@ namespace ProductIfaceDlg
         {
             get
             {
-                if (SelectedSource == LicenseSource.EXPIRED)
+                if (SelectedSource == LicenseSource.SOLO_EXPIRED)
                     return Resources.License_has_expired;
                 if (SelectedSource == LicenseSource.SOLO_DEMO ||
                     SelectedSource == LicenseSource.SOLO_SUBSCRIPTION ||
@@ -190,12 +190,12 @@ namespace ProductIfaceDlg
                     if ((LicData != null && LicData.SD.accessible &&
                             (LicData.SD.numAvailable > 0 || (LicData.SD.isCheckedOut && LicData.SD.checkoutMinsRemaining > 0))) ||
                         runInExpired ||
-                        SelectedSource != LicenseSource.EXPIRED)
+                        SelectedSource != LicenseSource.SOLO_EXPIRED)
                         return true;
                     return false;
                 }
                 return LicData?.Licenses?.Where(li => li.Selected)?.FirstOrDefault()?.Enabled == true ||
-                    (SelectedSource != LicenseSource.EXPIRED || runInExpired);
+                    (SelectedSource != LicenseSource.SOLO_EXPIRED || runInExpired);
             }
         }
 
@@ -206,11 +206,11 @@ namespace ProductIfaceDlg
                 if (LicData != null)
                 {
                     LicData.GetSOLOLicense(out var noSource);
-                    return noSource.details;
+                    return noSource.licenseDetails;
                 }
                 if (ActData != null)
                 {
-                    return ActData.Data.license.details;
+                    return ActData.Data.license.licenseDetails;
                 }
                 return Resources.Not_Licensed;
             }

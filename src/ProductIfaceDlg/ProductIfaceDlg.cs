@@ -249,7 +249,7 @@ namespace ProductIfaceDlg.Properties {
 
         public static string License_has_expired {
             get {
-                return ResourceManager.GetString("Internet Connection Failed", resourceCulture);
+                return ResourceManager.GetString("License has expired", resourceCulture);
             }
         }
 
@@ -291,7 +291,7 @@ namespace ProductIfaceDlg.Properties {
 
         public static string LicenseSource_SOLO_Expired {
             get {
-                return ResourceManager.GetString("LicenseSource SOLO Standalone", resourceCulture);
+                return ResourceManager.GetString("LicenseSource SOLO Expired", resourceCulture);
             }
         }
 
@@ -478,6 +478,7 @@ namespace ProductIfaceDlg
 {
     public enum LicenseSource
     {
+        Unknown = -2,
         SOLO_NONE = -1,
         SOLO_EXPIRED = 0,
         SOLO_DEMO = 1,
@@ -609,7 +610,26 @@ namespace ProductIfaceDlg
         public bool isExpired;
         public int daysRemaining;
         public IntPtr servers;
-        public IntPtr licenseDetails;
+        public string licenseDetails;
+
+        public LicenseDetails(string version, string edition, string dongle, LicenseSource source,
+            uint expirationYyyymmdd, int daysUntilMaintenanceExpiration, int daysRemaining,
+            bool isExpired, bool isFunctional, bool inMaintenance, string licenseDetails)
+        {
+            this.source = source;
+            this.version = version;
+            this.edition = edition;
+            this.dongle = dongle;
+            this.expirationYyyymmdd = expirationYyyymmdd;
+            this.inMaintenance = inMaintenance;
+            inMaintenanceGracePeriod = false;
+            this.daysUntilMaintenanceExpiration = daysUntilMaintenanceExpiration;
+            this.isFunctional = isFunctional;
+            this.isExpired = isExpired;
+            this.daysRemaining = daysRemaining;
+            servers = IntPtr.Zero;
+            this.licenseDetails = licenseDetails;
+        }
     }
 
     public interface ILicenseData 

@@ -140,7 +140,7 @@ namespace ProductIfaceDlg
 			{
 				var license = m_data.licenses[m_data.selectedLicenseIdx];
 
-				if (!license.accessible || license.expired)
+				if (!license.isFunctional || license.isExpired)
 					return m_emptySOLOLicense;
 
 				if (onSOLOPage)
@@ -280,7 +280,7 @@ namespace ProductIfaceDlg
 		}
 		public string SelectedEditionName(bool onSOLOPage)
 		{
-			return GetSelectedLicense(onSOLOPage).editionName;
+			return GetSelectedLicense(onSOLOPage).edition;
 		}
 		string ILicenseData.SelectedSourceName(bool onSOLOPage)
 		{
