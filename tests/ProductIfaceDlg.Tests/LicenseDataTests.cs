@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ProductIfaceDlg;
 using Xunit;
 using static ProductIfaceDlg.Tests.HostBlock;
@@ -33,6 +34,21 @@ namespace ProductIfaceDlg.Tests
             data = new LicenseData(LicenseDlg(0, SOLO(1), s_licenses));
             Assert.Equal(new[] { 1 }, data.Licenses.Where(l => l.Selected).Select(l => l.LicenseIdx));
             Assert.Equal(1, data.SelectedProdIdx);
+        }
+
+        [Fact]
+        public void RefreshThroughProductLevelsImportsWhatTheHostChanged()
+        {
+            var block = LicenseDlg(1, SOLO(1), s_licenses);
+            var data = new LicenseData(block);
+
+            var changed = HostBlock.Set(Read<LicenseDlgData>(block), "licenseCount", 3, "selectedLicenseIdx", 2, "activationData", SOLO(4));
+            Marshal.StructureToPtr(changed, block, false);
+            data.RefreshLicenseData(true);
+
+            Assert.Equal(3, data.Licenses.Count);
+            Assert.Equal(new[] { 2 }, data.Licenses.Where(l => l.Selected).Select(l => l.LicenseIdx));
+            Assert.Equal(4, data.SD.numAvailable);
         }
 
         [Fact]
