@@ -91,6 +91,12 @@ namespace ProductIfaceDlg.Properties {
             }
         }
 
+        public static string Cancel_button {
+            get {
+                return ResourceManager.GetString("Cancel button", resourceCulture);
+            }
+        }
+
         public static string Checkin_Btn_Text {
             get {
                 return ResourceManager.GetString("Checkin Btn Text", resourceCulture);

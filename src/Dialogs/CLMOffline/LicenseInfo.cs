@@ -22,6 +22,34 @@ namespace ProductIfaceDlg
 				return m_license.source;
 			}
 		}
+		public string Edition
+		{
+			get
+			{
+				return m_license.edition;
+			}
+		}
+		public string Version
+		{
+			get
+			{
+				return m_license.version;
+			}
+		}
+		public string Expiration
+		{
+			get
+			{
+				return m_license.expirationYyyymmdd == 0 ? "" : m_license.expirationYyyymmdd.ToString("0000-00-00");
+			}
+		}
+		public string SourceName
+		{
+			get
+			{
+				return SourceNameX(Source);
+			}
+		}
 		// The license can run: functional and not expired.
 		public bool Enabled
 		{
