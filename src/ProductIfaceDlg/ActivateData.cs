@@ -60,7 +60,7 @@ namespace ProductIfaceDlg
 		}
 		public string SelectedSourceName(bool onSOLOPage)
 		{
-			return LicenseInfo.SourceNameX(Data.license.source);
+			return LicenseInfo.GetSourceName(Data.license.source);
 		}
 		public LicenseSource SelectedSource(bool onSOLOPage)
 		{

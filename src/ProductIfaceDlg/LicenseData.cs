@@ -253,7 +253,7 @@ namespace ProductIfaceDlg
 			Marshal.StructureToPtr(m_data, m_buffer, false);
 		}
 
-		public int SelectedProdIdx
+		public int SelectedLicenseIdx
 		{
 			get
 			{
@@ -292,10 +292,10 @@ namespace ProductIfaceDlg
 				license.source == LicenseSource.SOLO_FLOATINGSUBSCRIPTION) &&
 				SD.numAvailable == 0 && (!SD.isCheckedOut || SD.checkoutMinsRemaining <= 0))
 			{
-				return LicenseInfo.SourceNameX(LicenseSource.SOLO_EXPIRED);
+				return LicenseInfo.GetSourceName(LicenseSource.SOLO_EXPIRED);
 			}
 
-			return LicenseInfo.SourceNameX(license.source);
+			return LicenseInfo.GetSourceName(license.source);
 		}
 		LicenseSource ILicenseData.SelectedSource(bool onSOLOPage)
 		{

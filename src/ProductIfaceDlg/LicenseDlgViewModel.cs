@@ -122,12 +122,12 @@ namespace ProductIfaceDlg
         {
             get
             {
-                var hours = CommonData.SD.checkoutMinsRemaining;
+                var totalMinutes = CommonData.SD.checkoutMinsRemaining;
                 var minutes = CommonData.SD.checkoutMinsRemaining % 60;
-                var hoursOnly = (int)Math.Floor(hours / 60.0);
-                var days = (int)Math.Round(hours / 60.0 / 24.0);
+                var hours = (int)Math.Floor(totalMinutes / 60.0);
+                var days = (int)Math.Round(totalMinutes / 60.0 / 24.0);
                 if (days <= 0)
-                    return $"{Resources.Checkout_Time_Remaining}: {hoursOnly} {Resources.Hours_Text} {minutes} {Resources.Minutes_Text}";
+                    return $"{Resources.Checkout_Time_Remaining}: {hours} {Resources.Hours_Text} {minutes} {Resources.Minutes_Text}";
                 return $"{Resources.Checkout_Time_Remaining}: {days} {Resources.Days_Text}";
             }
         }
@@ -205,8 +205,8 @@ namespace ProductIfaceDlg
             {
                 if (LicData != null)
                 {
-                    LicData.GetSOLOLicense(out var noSource);
-                    return noSource.licenseDetails;
+                    LicData.GetSOLOLicense(out var soloLicense);
+                    return soloLicense.licenseDetails;
                 }
                 if (ActData != null)
                 {

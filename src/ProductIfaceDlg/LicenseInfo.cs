@@ -47,7 +47,7 @@ namespace ProductIfaceDlg
 		{
 			get
 			{
-				return SourceNameX(Source);
+				return GetSourceName(Source);
 			}
 		}
 		// The license can run: functional and not expired.
@@ -70,7 +70,7 @@ namespace ProductIfaceDlg
 			}
 		}
 
-		public static string SourceNameX(LicenseSource source)
+		public static string GetSourceName(LicenseSource source)
 		{
 			switch (source)
 			{

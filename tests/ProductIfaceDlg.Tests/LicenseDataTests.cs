@@ -33,7 +33,7 @@ namespace ProductIfaceDlg.Tests
             // The host's choice can't run: the first licence that can is selected.
             data = new LicenseData(LicenseDlg(0, SOLO(1), s_licenses));
             Assert.Equal(new[] { 1 }, data.Licenses.Where(l => l.Selected).Select(l => l.LicenseIdx));
-            Assert.Equal(1, data.SelectedProdIdx);
+            Assert.Equal(1, data.SelectedLicenseIdx);
         }
 
         [Fact]
