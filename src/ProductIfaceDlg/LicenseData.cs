@@ -128,8 +128,7 @@ namespace ProductIfaceDlg
 
 		public LicenseDetails GetSelectedLicense(bool onSOLOPage)
 		{
-			int junk;
-			return GetSelectedLicense(onSOLOPage, out junk);
+			return GetSelectedLicense(onSOLOPage, out _);
 		}
 
 		public LicenseDetails GetSelectedLicense(bool onSOLOPage, out int index)
@@ -193,8 +192,7 @@ namespace ProductIfaceDlg
 
 				if (!IsSOLO(license))
 				{
-					int index;
-					GetSOLOLicense(out license, out index);
+					GetSOLOLicense(out license, out var index);
 					UpdateSelectedLicense(index);
 				}
 			}
@@ -202,8 +200,7 @@ namespace ProductIfaceDlg
 
 		public void GetSOLOLicense(out LicenseDetails license)
 		{
-			int junk;
-			GetSOLOLicense(out license, out junk);
+			GetSOLOLicense(out license, out _);
 		}
 
 		private void GetSOLOLicense(out LicenseDetails license, out int index)
@@ -237,8 +234,8 @@ namespace ProductIfaceDlg
 
 		public void SetServers(string value)
 		{
-			if (value.Length > 100)
-				value = value.Substring(0, 100);
+			if (value.Length > LicenseConstants.CEXPR_MaxServersLen)
+				value = value.Substring(0, LicenseConstants.CEXPR_MaxServersLen);
 
 			m_data.servers = value;
 			Marshal.StructureToPtr(m_data, m_buffer, false);
@@ -246,8 +243,8 @@ namespace ProductIfaceDlg
 
 		public void SetCLMHost(string value)
 		{
-			if (value.Length > 50)
-				value = value.Substring(0, 50);
+			if (value.Length > LicenseConstants.CEXPR_MaxCLMHostLen)
+				value = value.Substring(0, LicenseConstants.CEXPR_MaxCLMHostLen);
 
 			m_data.clmHost = value;
 			Marshal.StructureToPtr(m_data, m_buffer, false);

@@ -561,7 +561,7 @@ namespace ProductIfaceDlg
 
         bool DoDeactivate(string message)
         {
-            if (MessageBox.Show(message, Resources.Warning_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning) != System.Windows.MessageBoxResult.Yes)
+            if (MessageBox.Show(message, Resources.Warning_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
                 return false;
 
             var result = DeactivateCB(m_soloData.licenseHandle);
@@ -575,7 +575,7 @@ namespace ProductIfaceDlg
             }
             else
             {
-                MessageBox.Show(Resources.Deactivation_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Resources.Deactivation_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             return result;
         }
@@ -598,7 +598,7 @@ namespace ProductIfaceDlg
                 Task.Delay(TimeSpan.FromSeconds(3)).ContinueWith(t => OnTerminateDialog?.Invoke());
             }
             if (!activated)
-                MessageBox.Show(Resources.Activation_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Resources.Activation_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Error);
         }
         #endregion
 
@@ -635,7 +635,7 @@ namespace ProductIfaceDlg
             }
             else
             {
-                MessageBox.Show(Resources.Checkout_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Resources.Checkout_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }));
         #endregion
@@ -655,7 +655,7 @@ namespace ProductIfaceDlg
             }
             else
             {
-                MessageBox.Show(Resources.Checkin_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Resources.Checkin_Error, Resources.Error_Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }));
         #endregion

@@ -552,7 +552,7 @@ namespace ProductIfaceDlg
         public const int CEXPR_MaxLicDetailsLen    = 2000;
     };
 
-    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = CharSet.Unicode)]
     public struct LicenseDlgData
     {
         public readonly IntPtr licenseHandle;
@@ -575,7 +575,7 @@ namespace ProductIfaceDlg
         public int selectedLicenseIdx;
     };
 
-    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = CharSet.Unicode)]
     public struct ActivateDlgData
     {
         public readonly IntPtr parentWnd;
@@ -585,7 +585,7 @@ namespace ProductIfaceDlg
         public bool licenseChanged;
     };
 
-    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = CharSet.Unicode)]
     public struct SOLOData
     {
         public readonly IntPtr licenseHandle;
