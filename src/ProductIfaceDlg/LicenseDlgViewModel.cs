@@ -123,7 +123,7 @@ namespace ProductIfaceDlg
             get
             {
                 var totalMinutes = CommonData.SD.checkoutMinsRemaining;
-                var minutes = CommonData.SD.checkoutMinsRemaining % 60;
+                var minutes = totalMinutes % 60;
                 var hours = (int)Math.Floor(totalMinutes / 60.0);
                 var days = (int)Math.Round(totalMinutes / 60.0 / 24.0);
                 if (days <= 0)
